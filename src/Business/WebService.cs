@@ -38,14 +38,13 @@ namespace Slidecaster.WPF.Business
 		}
         #endregion
 
-        private const string ROOT_WEBSERVICE_WEB = "http://portal.example";
         private const string ENDPOINT_ADDRESS = "/WebServices/Queries.svc";
 
         private string WebServiceAddress
         {
             get
             {
-                return ROOT_WEBSERVICE_WEB + ENDPOINT_ADDRESS;
+                return Properties.Settings.Default.WebServiceRoot + ENDPOINT_ADDRESS;
             }
         }
 

@@ -22,5 +22,14 @@ namespace Slidecaster.WPF.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://portal.example")]
+        public string WebServiceRoot {
+            get {
+                return ((string)(this["WebServiceRoot"]));
+            }
+        }
     }
 }
