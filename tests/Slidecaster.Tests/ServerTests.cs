@@ -41,7 +41,7 @@ namespace Slidecaster.Tests
             }
             finally
             {
-                server.StopServer();
+                server.Disconnect();
             }
         }
     }
