@@ -125,73 +125,79 @@ namespace Slidecaster.WPF.Business
         {
             if (m_gatheringFiles) return;
             m_gatheringFiles = true;
-            DirectoryInfo di = new DirectoryInfo(Path);
-            var temp = di.GetFiles("*.jp*g",
-                SearchOption.TopDirectoryOnly).OrderByDescending(f => f.CreationTime).ThenBy(f => f.Name).ToList();
-            m_numberFilesInDirectory = temp.Count;
-            m_maxAllowed = Int32.MaxValue; //just to reset this in case the user activated and we need to see all the photos
-            if (m_numberFilesInDirectory + HideFolderFileCount >= NumberPhotosToBillOn
-                && m_server.HasValidClients()
-                && !m_server.IsActive)
+            try
             {
-                bool showDialog = true;
-                m_maxAllowed = NumberPhotosToBillOn - (1 + HideFolderFileCount);
-                if (!WebService.Instance(m_mainWindow.SaveData).InQuery)
+                DirectoryInfo di = new DirectoryInfo(Path);
+                var temp = di.GetFiles("*.jp*g",
+                    SearchOption.TopDirectoryOnly).OrderByDescending(f => f.CreationTime).ThenBy(f => f.Name).ToList();
+                m_numberFilesInDirectory = temp.Count;
+                m_maxAllowed = Int32.MaxValue; //just to reset this in case the user activated and we need to see all the photos
+                if (m_numberFilesInDirectory + HideFolderFileCount >= NumberPhotosToBillOn
+                    && m_server.HasValidClients()
+                    && !m_server.IsActive)
                 {
-                    if (m_mainWindow.SaveData.Is11thPhotoPurchaseEnabled
-                        && !String.IsNullOrWhiteSpace(m_mainWindow.SaveData.UserName)
-                        && !String.IsNullOrWhiteSpace(m_mainWindow.SaveData.Password))
+                    bool showDialog = true;
+                    m_maxAllowed = NumberPhotosToBillOn - (1 + HideFolderFileCount);
+                    if (!WebService.Instance(m_mainWindow.SaveData).InQuery)
                     {
+                        if (m_mainWindow.SaveData.Is11thPhotoPurchaseEnabled
+                            && !String.IsNullOrWhiteSpace(m_mainWindow.SaveData.UserName)
+                            && !String.IsNullOrWhiteSpace(m_mainWindow.SaveData.Password))
+                        {
 
-                        var username = m_mainWindow.SaveData.UserName;
-                        var password = m_mainWindow.SaveData.Password;
-                        var code = m_mainWindow.SaveData.Code;
-                        WebService.Instance(m_mainWindow.SaveData).GoPro(username, password, code, true);
+                            var username = m_mainWindow.SaveData.UserName;
+                            var password = m_mainWindow.SaveData.Password;
+                            var code = m_mainWindow.SaveData.Code;
+                            WebService.Instance(m_mainWindow.SaveData).GoPro(username, password, code, true);
+                            showDialog = false;
+                        }
+                    }
+                    else
+                    {
                         showDialog = false;
                     }
-                }
-                else
-                {
-                    showDialog = false;
-                }
-                if (showDialog)
-                {
-                    if (!m_mainWindow.IsActiveDialogActive())
+                    if (showDialog)
                     {
-                        m_mainWindow.ShowActivateDialog();
+                        if (!m_mainWindow.IsActiveDialogActive())
+                        {
+                            m_mainWindow.ShowActivateDialog();
+                        }
                     }
                 }
-            }
-            if (!CanRefreshFileList && m_photosInPath.Count > m_maxAllowed)
-            {
-                m_photosInPath = new List<FileInformation>();
-            }
-            if (CanRefreshFileList || m_photosInPath.Count == 0)
-            {
-                m_photosInPath = new List<FileInformation>();
-                if (!String.IsNullOrEmpty(Path))
+                if (!CanRefreshFileList && m_photosInPath.Count > m_maxAllowed)
                 {
-                    foreach (var f in temp)
+                    m_photosInPath = new List<FileInformation>();
+                }
+                if (CanRefreshFileList || m_photosInPath.Count == 0)
+                {
+                    m_photosInPath = new List<FileInformation>();
+                    if (!String.IsNullOrEmpty(Path))
                     {
-                        if (f.Name.ToLower().EndsWith(".jpg") || f.Name.ToLower().EndsWith(".jpeg"))
+                        foreach (var f in temp)
                         {
-                            if (m_photosInPath.Count >= m_maxAllowed)
+                            if (f.Name.ToLower().EndsWith(".jpg") || f.Name.ToLower().EndsWith(".jpeg"))
                             {
-                                break;
-                            }
-                            if (f.Exists)
-                            {
-                                FileInformation fi = new FileInformation();
-                                fi.CreatedDate = f.CreationTime;
-                                fi.Size = Convert.ToInt32(f.Length);
-                                fi.Path = f.FullName;
-                                m_photosInPath.Add(fi);
+                                if (m_photosInPath.Count >= m_maxAllowed)
+                                {
+                                    break;
+                                }
+                                if (f.Exists)
+                                {
+                                    FileInformation fi = new FileInformation();
+                                    fi.CreatedDate = f.CreationTime;
+                                    fi.Size = Convert.ToInt32(f.Length);
+                                    fi.Path = f.FullName;
+                                    m_photosInPath.Add(fi);
+                                }
                             }
                         }
                     }
                 }
             }
-            m_gatheringFiles = false;
+            finally
+            {
+                m_gatheringFiles = false;
+            }
         }
         public List<FileInformation> GetSubsetOfPhotoFileNames()
         {
@@ -233,8 +239,14 @@ namespace Slidecaster.WPF.Business
             if (!m_server.IsListening) return;
             if (!m_server.HasValidClients()) return;
             m_checkingForFiles = true;
-            SendUnsentThumbnail();
-            m_checkingForFiles = false;
+            try
+            {
+                SendUnsentThumbnail();
+            }
+            finally
+            {
+                m_checkingForFiles = false;
+            }
 
         }
         public void SendUnsentThumbnail()
