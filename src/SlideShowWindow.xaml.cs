@@ -15,6 +15,8 @@ namespace Slidecaster.WPF
     /// </summary>
     public partial class SlideShowWindow : Window
     {
+        private System.Windows.Forms.Timer m_slideTimer = null;
+
         public SlideShowWindow()
         {
             InitializeComponent();
@@ -29,6 +31,11 @@ namespace Slidecaster.WPF
         private void Window_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             ExitFullScreenMode();
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            m_slideTimer.Stop();
         }
 
         private void ExitFullScreenMode()
@@ -63,6 +70,7 @@ namespace Slidecaster.WPF
             TMR.Tick += new EventHandler(timer1_Tick);
             TMR.Interval = 6000;
             TMR.Start();
+            m_slideTimer = TMR;
 
             PathExtractor.Instance().CollectPhotoFileNames();
         }
@@ -89,6 +97,7 @@ namespace Slidecaster.WPF
             TMR.Tick += new EventHandler(timer2_Tick);
             TMR.Interval = 6000;
             TMR.Start();
+            m_slideTimer = TMR;
 
             PathExtractor.Instance().CollectPhotoFileNames();
         }
