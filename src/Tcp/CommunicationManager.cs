@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Net.Sockets;
@@ -197,7 +198,7 @@ namespace Slidecaster.WPF.Tcp
 
         public void WriteDate(AsyncSocket socket, int cmd, DateTime val)
         {
-            WriteString(socket, cmd, val.ToString("yyyy-MM-dd HH:mm:ss"));
+            WriteString(socket, cmd, val.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
         }
 
         public void WriteInt(AsyncSocket socket, int cmd, int val)
